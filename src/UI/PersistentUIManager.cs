@@ -544,7 +544,7 @@ namespace GarveVan.UI
         {
             // Camera.main returns the enabled camera tagged MainCamera. If no such camera exists,
             // the canvases keep their previous camera and render mode until the next scene load.
-            Camera mainCamera = Camera.main;
+            UnityEngine.Camera mainCamera = UnityEngine.Camera.main;
 
             if (mainCamera == null)
             {

@@ -226,6 +226,11 @@ namespace UnityEngine
             return Engine.StartCoroutine(this, routine);
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null) routine.done = true;
+        }
+
         public void StopAllCoroutines() => Engine.StopCoroutines(this);
 
         public void Invoke(string methodName, float time)

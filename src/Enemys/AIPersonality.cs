@@ -1,0 +1,14 @@
+namespace GarveVan.Enemys
+{
+    /// <summary>
+    /// Grundhaltung eines Gegners.
+    /// </summary>
+    public enum AIPersonality
+    {
+        Patrol,
+        Aggressive,
+        Defensive,
+        Coward,
+        Suicidal
+    }
+}

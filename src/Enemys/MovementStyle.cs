@@ -1,0 +1,14 @@
+namespace GarveVan.Enemys
+{
+    /// <summary>
+    /// Flugstil eines Gegners im Kampf.
+    /// </summary>
+    public enum MovementStyle
+    {
+        Orbit,
+        Strafe,
+        Sniper,
+        Swarm,
+        Stationary
+    }
+}

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GarveVan.UI
+{
+    /// <summary>
+    /// HUD-Indikatoren für Ziele (Baken, Missionsziele, Drohnen): einer pro Ziel im Indicator-Canvas.
+    /// Ein zerstörtes Ziel nimmt seinen Indikator über IndicatorAutoRemove mit.
+    /// </summary>
+    public class IndicatorManager : MonoBehaviour
+    {
+        public static IndicatorManager Instance { get; private set; }
+
+        [Tooltip("Container im Indicators-Canvas")]
+        [SerializeField] private Transform indicatorRoot;
+        [Tooltip("Optional: Prefab eines Indikators (mit Image)")]
+        [SerializeField] private GameObject indicatorPrefab;
+        [SerializeField] private Color droneColor = Color.red;
+
+        private readonly Dictionary<GameObject, GameObject> _indicators = new Dictionary<GameObject, GameObject>();
+
+        private void Awake()
+        {
+            Instance = this;
+            if (indicatorRoot == null) indicatorRoot = transform;
+        }
+
+        public void AddBeaconIndicator(GameObject target, Color color) => AddIndicator(target, color);
+
+        public void AddObjectiveIndicator(GameObject target, Color color) => AddIndicator(target, color);
+
+        public void AddDroneIndicator(GameObject target) => AddIndicator(target, droneColor);
+
+        public void RemoveIndicator(GameObject target)
+        {
+            if (target is null || !_indicators.TryGetValue(target, out var indicator)) return;
+            _indicators.Remove(target);
+            if (indicator != null) Destroy(indicator);
+        }
+
+        private void AddIndicator(GameObject target, Color color)
+        {
+            if (target == null) return;
+            RemoveIndicator(target);
+
+            var indicator = indicatorPrefab != null
+                ? Instantiate(indicatorPrefab, indicatorRoot)
+                : new GameObject("Indicator", typeof(RectTransform));
+            indicator.transform.SetParent(indicatorRoot, false);
+            indicator.name = $"Indicator_{target.name}";
+            var image = indicator.GetComponent<Image>() ?? indicator.AddComponent<Image>();
+            image.color = color;
+            _indicators[target] = indicator;
+
+            if (target.GetComponent<IndicatorAutoRemove>() == null)
+                target.AddComponent<IndicatorAutoRemove>();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GarveVan.UI
+{
+    /// <summary>
+    /// Art einer Toast-Benachrichtigung.
+    /// </summary>
+    public enum NotificationType
+    {
+        Info
+    }
+}

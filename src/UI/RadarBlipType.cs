@@ -1,0 +1,11 @@
+namespace GarveVan.UI
+{
+    /// <summary>
+    /// Art eines Radar-Punkts.
+    /// </summary>
+    public enum RadarBlipType
+    {
+        Enemy,
+        Asteroid
+    }
+}

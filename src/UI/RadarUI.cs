@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GarveVan.UI
+{
+    /// <summary>
+    /// Rundes Radar-Display im Combat-HUD.
+    /// </summary>
+    public class RadarUI : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace GarveVan.UI
+{
+    /// <summary>
+    /// Menüleiste mit Icon-Buttons in der TopBar.
+    /// </summary>
+    public class TopMenuBarUI : MonoBehaviour
+    {
+    }
+}
