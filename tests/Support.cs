@@ -33,6 +33,19 @@ namespace GarveVan.Tests
             return go.AddComponent<T>();
         }
 
+        /// <summary>Runs frames until the condition holds, giving real I/O (a Task's request) real time.</summary>
+        protected static bool WaitFor(Func<bool> condition, int realSeconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(realSeconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                Host.Frame();
+                System.Threading.Thread.Sleep(2);
+            }
+            return true;
+        }
+
         protected static bool Logged(string part) => Host.Log.Exists(line => line.Contains(part));
 
         protected static StandInServer StartServer(string json)

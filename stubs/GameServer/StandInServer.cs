@@ -73,10 +73,14 @@ namespace GameServer
             }
 
             var bytes = Encoding.UTF8.GetBytes(body.ToString());
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json";
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception) { /* the client went away */ }
         }
 
         (int, JToken) SetFaction(HttpListenerRequest request)
