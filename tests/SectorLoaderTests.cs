@@ -215,9 +215,10 @@ namespace GarveVan.Tests
             Assert.Equal(new[] { "alpha-prime" }, _completed);
             Assert.Empty(_failed);
 
-            // A sector with no template: the first template.
-            Run(DeadUrl(), "nowhere");
+            // A sector the server does not hold (404) and no template for it: the first template.
+            Run(server.BaseUrl, "nowhere");
             Assert.Equal(new[] { "alpha-prime" }, _completed);
+            Assert.Equal(new[] { "HTTP/1.1 404 Not Found" }, _failed);
 
             // An empty key: the fallback sector.
             Run(server.BaseUrl, "");
