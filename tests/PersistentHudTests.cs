@@ -127,7 +127,7 @@ namespace GarveVan.Tests
             _ui.ShowNotification("Sektor gesichert");
             var toast = _ui.notificationToast.transform.Find("Toast").gameObject;
             Assert.True(toast.activeSelf);
-            Assert.Equal("Sektor gesichert", toast.GetComponentInChildren<TMP_Text>().text);
+            Assert.Equal("Sektor gesichert", toast.transform.GetComponentInChildren<TMP_Text>().text);
             Host.Run(2.9f);
             Assert.True(toast.activeSelf);
             Host.Run(0.2f);

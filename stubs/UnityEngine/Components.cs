@@ -37,14 +37,12 @@ namespace UnityEngine
         [field: SerializeField] public float volume { get; set; } = 1f;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 
     public class Rigidbody : Component

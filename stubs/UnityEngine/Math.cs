@@ -11,7 +11,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -30,7 +29,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 up => new Vector3(0, 1, 0);
@@ -129,14 +127,10 @@ namespace UnityEngine
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1);
-        public static Color black => new Color(0, 0, 0);
         public static Color red => new Color(1, 0, 0);
-        public static Color green => new Color(0, 1, 0);
-        public static Color blue => new Color(0, 0, 1);
         public static Color cyan => new Color(0, 1, 1);
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);

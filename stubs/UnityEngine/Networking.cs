@@ -26,8 +26,6 @@ namespace UnityEngine.Networking
         static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         readonly HttpRequestMessage _message;
 
-        public string url { get; }
-        public string method { get; }
         /// <summary>Seconds; 0 means no timeout.</summary>
         public int timeout { get; set; }
         public Result result { get; private set; } = Result.InProgress;
@@ -37,8 +35,6 @@ namespace UnityEngine.Networking
 
         UnityWebRequest(string url, string method)
         {
-            this.url = url;
-            this.method = method;
             _message = new HttpRequestMessage(new HttpMethod(method), url);
         }
 

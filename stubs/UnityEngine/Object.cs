@@ -19,7 +19,6 @@ namespace UnityEngine
         string _name = "";
 
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => id;
 
         static bool Alive(Object o) => o is not null && !o.destroyed;
 
@@ -29,7 +28,6 @@ namespace UnityEngine
             return aa && bb ? ReferenceEquals(a, b) : aa == bb;
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => Alive(o);
         public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
         public override int GetHashCode() => id;
         public override string ToString() => $"{name} ({GetType().FullName})";
@@ -59,7 +57,6 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object
             => Engine.FindAll<T>(inactive == FindObjectsInactive.Include).FirstOrDefault();
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindFirstObjectByType<T>(inactive);
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Engine.FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object
             => Engine.FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
@@ -86,7 +83,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -157,9 +153,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault(c => !((Component)(object)c).destroyed);
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-        public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return default;
@@ -189,8 +183,6 @@ namespace UnityEngine
         public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.tag == tag;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
     }
@@ -209,7 +201,6 @@ namespace UnityEngine
                 if (go != null) Engine.Refresh(go);
             }
         }
-        public bool isActiveAndEnabled => m_Enabled && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -230,8 +221,6 @@ namespace UnityEngine
         {
             if (routine != null) routine.done = true;
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
 
         public void Invoke(string methodName, float time)
             => Engine.invokes.Add(new Engine.PendingInvoke { owner = this, method = methodName, due = Time.time + time });

@@ -9,7 +9,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }

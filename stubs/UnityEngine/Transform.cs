@@ -115,6 +115,5 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 anchoredPosition { get; set; }
-        public Vector2 sizeDelta { get; set; }
     }
 }

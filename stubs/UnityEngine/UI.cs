@@ -18,8 +18,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke()
         {
             foreach (var l in _listeners.ToArray()) l();
@@ -31,8 +29,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke(T0 arg0)
         {
             foreach (var l in _listeners.ToArray()) l(arg0);
@@ -63,7 +59,7 @@ namespace UnityEngine.UI
     [Serializable]
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
+        public Color normalColor, highlightedColor, selectedColor;
     }
 
     public class Selectable : UIBehaviour
