@@ -44,10 +44,14 @@ namespace GarveVan.UI
             if (target == null) return;
             RemoveIndicator(target);
 
-            var indicator = indicatorPrefab != null
-                ? Instantiate(indicatorPrefab, indicatorRoot)
-                : new GameObject("Indicator", typeof(RectTransform));
-            indicator.transform.SetParent(indicatorRoot, false);
+            GameObject indicator;
+            if (indicatorPrefab != null)
+                indicator = Instantiate(indicatorPrefab, indicatorRoot);
+            else
+            {
+                indicator = new GameObject("Indicator", typeof(RectTransform));
+                indicator.transform.SetParent(indicatorRoot, false);
+            }
             indicator.name = $"Indicator_{target.name}";
             var image = indicator.GetComponent<Image>() ?? indicator.AddComponent<Image>();
             image.color = color;
