@@ -326,7 +326,6 @@ namespace UnityEngine
             foreach (var go in objects.ToArray())
             {
                 if (go.destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
-                if (go is T g) { yield return g; continue; }
                 foreach (var c in go.components.ToArray())
                     if (c is T t && !c.destroyed) yield return t;
             }
@@ -338,14 +337,7 @@ namespace UnityEngine
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<Object, Object>();
-            if (original is ScriptableObject)
-            {
-                var so = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, so, map);
-                so.name = original.name + "(Clone)";
-                return so;
-            }
-            var source = original as GameObject ?? ((Component)original).gameObject;
+            var source = (GameObject)original;
             bool wasAsset = assetMode;
             assetMode = false;
             deferDepth++;
@@ -366,7 +358,7 @@ namespace UnityEngine
                 assetMode = wasAsset;
                 EndDefer();
             }
-            return original is GameObject ? clone : map[original];
+            return clone;
         }
 
         static GameObject Clone(GameObject source, Dictionary<Object, Object> map)
