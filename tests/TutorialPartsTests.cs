@@ -20,8 +20,11 @@ namespace GarveVan.Tests
             var explosion = Host.Prefab("Explosion");
             TutorialDrone drone = null;
             TMP_Text checklist = null;
+            UnityEngine.Camera cam = null;
             Host.Load("Tutorial", () =>
             {
+                cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>();
+                cam.transform.position = new Vector3(50, 0, -100);
                 Add<TutorialMission>("TutorialMission");
                 var hud = Add<TutorialHUD>("TutorialHUD");
                 Host.Set(hud, "checklistText", checklist = Add<TextMeshProUGUI>("Checklist", hud));
@@ -37,6 +40,20 @@ namespace GarveVan.Tests
             Assert.InRange(offset.magnitude, 0.5f, 10f);
             Assert.Equal(0f, offset.y);
             Assert.Equal(60f, drone.transform.eulerAngles.y, 0);
+
+            // The indicator sits on the drone's screen point (relative to the screen's centre) ...
+            var indicator = (RectTransform)IndicatorManager.Instance.transform.GetChild(0);
+            float pixels = 540f / (float)System.Math.Tan(System.Math.PI / 6);
+            Assert.Equal(offset.x * pixels / (offset.z + 100f), indicator.anchoredPosition.x, 2);
+            Assert.Equal(0f, indicator.anchoredPosition.y, 2);
+            // ... behind the camera and below it, on the bottom edge; off to the right, on the right edge.
+            cam.transform.position = new Vector3(50, 30, 100);
+            Host.Frame();
+            Assert.Equal(-540f, indicator.anchoredPosition.y, 2);
+            cam.transform.position = Vector3.zero;
+            Host.Frame();
+            Assert.Equal(960f, indicator.anchoredPosition.x, 2);
+            Assert.Equal(0f, indicator.anchoredPosition.y, 2);
 
             var at = drone.transform.position;
             drone.GetComponent<Health>().TakeDamage(100f);

@@ -192,9 +192,11 @@ namespace GarveVan.Tests
             var drones = Object.FindObjectsByType<TutorialDrone>(FindObjectsSortMode.None);
             Assert.All(drones, d => Assert.InRange(System.Math.Abs(d.transform.position.x), 19f, 21f));
             Assert.Equal(2, _indicators.childCount);
+            Assert.Contains("Waffen-Test (0/2)", _quests.text);
             drones[0].GetComponent<Health>().TakeDamage(50f);
             Host.Frame();
             Assert.Equal(1, _indicators.childCount);
+            Assert.Contains("Waffen-Test (1/2)", _quests.text);
             Assert.Equal("✓ Drohne 1 zerstören\n○ Drohne 2 zerstören\n", _checklist.text.Replace("\r", ""));
             drones[1].GetComponent<Health>().TakeDamage(50f);
             Assert.True(Host.RunUntil(() => _mission.CurrentState == TutorialMission.State.Collect, 1.1f));

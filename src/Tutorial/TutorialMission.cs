@@ -289,6 +289,7 @@ namespace GarveVan.Tutorial
             // If the prefab or the spawner is missing, no drones spawn and _dronesAlive stays 0,
             // so the wait below passes at once.
             SpawnDrones();
+            UpdateQuestTracker();
             yield return new WaitUntil(() => _dronesAlive <= 0);
 
             yield return new WaitForSeconds(1f);
@@ -430,6 +431,9 @@ namespace GarveVan.Tutorial
             int destroyed = 2 - _dronesAlive;
             for (int i = 0; i < destroyed; i++)
                 TutorialHUD.Instance?.CheckItem(i, true);
+
+            // Quest-Tracker aktualisieren
+            UpdateQuestTracker();
         }
 
         public void OnItemCollected(GameObject item)

@@ -1,5 +1,5 @@
 // Stand-in for Unity's built-in components the scripts use: Camera (main = enabled camera tagged
-// MainCamera), Canvas, CanvasGroup, Light, Material, AudioSource, ParticleSystem, Rigidbody, Collider and
+// MainCamera; WorldToScreenPoint), Canvas, CanvasGroup, Light, Material, AudioSource, ParticleSystem, Rigidbody, Collider and
 // SphereCollider (trigger overlaps, see Engine). Nothing is drawn. Not Unity's code.
 using System;
 using System.Linq;
@@ -9,6 +9,15 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public static Camera main => Engine.FindAll<Camera>(false).FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        [field: SerializeField] public float fieldOfView { get; set; } = 60f;
+
+        /// Perspective projection onto Screen: x/y in pixels, z = depth in front of the camera (negative behind).
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float pixels = Screen.height * 0.5f / (float)Math.Tan(fieldOfView * Math.PI / 360.0);
+            return new Vector3(Screen.width * 0.5f + local.x * pixels / local.z, Screen.height * 0.5f + local.y * pixels / local.z, local.z);
+        }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
