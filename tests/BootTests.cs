@@ -54,7 +54,7 @@ namespace GarveVan.Tests
             Assert.Equal(1f, _splash.alpha);
 
             // Login waits in the background for the whole splash.
-            Host.Run(33f);
+            Host.Run(1.5f);
             Assert.Equal("Boot", ActiveScene);
             Assert.Equal("", _tagline.text);
             Assert.True(Host.RunUntil(() => _tagline.text == "Bitte anmelden…", 3f));
@@ -70,7 +70,7 @@ namespace GarveVan.Tests
             // A second boot reuses them all.
             SceneManager.LoadScene("Boot");
             Assert.True(Host.RunUntil(() => ActiveScene == "Boot", 1f));
-            Assert.True(Host.RunUntil(() => ActiveScene == "Login", 40f));
+            Assert.True(Host.RunUntil(() => ActiveScene == "Login", 5f));
             Assert.Single(Object.FindObjectsByType<GameSession>(FindObjectsSortMode.None));
             Assert.Single(Object.FindObjectsByType<GameStateManager>(FindObjectsSortMode.None));
             Assert.Single(Object.FindObjectsByType<PersistentUIManager>(FindObjectsSortMode.None));

@@ -49,9 +49,9 @@ namespace GarveVan.Tests
                 new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>();
                 _sceneEventSystem = Add<EventSystem>("SceneEventSystem");
                 _sceneEventSystem.gameObject.AddComponent<StandaloneInputModule>();
+                _ui = Object.Instantiate(prefab).GetComponent<PersistentUIManager>();
                 Add<GameStateManager>("GameStateManager");
                 _session = Add<GameSession>("GameSession");
-                _ui = Object.Instantiate(prefab).GetComponent<PersistentUIManager>();
             });
         }
 
@@ -111,6 +111,7 @@ namespace GarveVan.Tests
         public void StateChangesAndTheHudCallsFollowTheSession()
         {
             Boot();
+            Host.Frame();
             var state = GameStateManager.Instance;
 
             state.TransitionTo(GameStateManager.GameState.Playing, "test");

@@ -201,10 +201,10 @@ namespace GarveVan.Tests
                 Host.Frame(2);
             }
 
-            // Server down: the sector's template, its environment, its player position — and OnLoadFailed.
+            // Server down: the sector's template, its environment, its player position, without OnLoadFailed.
             Run(DeadUrl(), "void-belt");
             Assert.Equal(new[] { "void-belt" }, _completed);
-            Assert.Single(_failed);
+            Assert.Empty(_failed);
             Assert.Equal(new Vector3(5, 0, 5), Spawned("station_outpost").position);
             Assert.Equal("void-belt-sky", RenderSettings.skybox.name);
             Assert.Equal(Color.red, RenderSettings.ambientLight);
@@ -218,7 +218,7 @@ namespace GarveVan.Tests
             // A sector the server does not hold (404) and no template for it: the first template.
             Run(server.BaseUrl, "nowhere");
             Assert.Equal(new[] { "alpha-prime" }, _completed);
-            Assert.Equal(new[] { "HTTP/1.1 404 Not Found" }, _failed);
+            Assert.Empty(_failed);
 
             // An empty key: the fallback sector.
             Run(server.BaseUrl, "");
@@ -246,6 +246,7 @@ namespace GarveVan.Tests
             Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "VoidNexus", 1f));
             Assert.Equal(new[] { "void-nexus" }, _completed);
             Assert.True(nexus != null);
+            Assert.True(Host.RunUntil(() => GameStateManager.Instance.CurrentState == GameStateManager.GameState.Playing, 1f));
 
             // Registered at the loader's Awake: the key alone finds the scene.
             SceneLoader.Load("corsair-haven");

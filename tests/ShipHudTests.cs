@@ -94,7 +94,7 @@ namespace GarveVan.Tests
             Host.MoveMouse(new Vector2(30, -60));
             Host.Frame();
             Assert.True(crosshair.activeSelf);
-            Assert.Equal(new Vector2(1, -2), rect.anchoredPosition);
+            Assert.Equal(new Vector2(60, -120), rect.anchoredPosition);
             Assert.Equal(3f, ship.transform.eulerAngles.y, 3);
 
             Host.MoveMouse(new Vector2(1e6f, -1e6f));
@@ -107,7 +107,7 @@ namespace GarveVan.Tests
             Host.Press(Mouse.current.rightButton);
             Host.MoveMouse(new Vector2(30, 0));
             Host.Frame();
-            Assert.Equal(new Vector2(1, 0), rect.anchoredPosition);
+            Assert.Equal(new Vector2(60, 0), rect.anchoredPosition);
 
             InputLock.Instance.Lock();
             Host.Frame();
@@ -214,16 +214,16 @@ namespace GarveVan.Tests
             });
             var t = pulse.transform;
             Host.Frame(5);
-            Assert.Equal((2.2f, 0.75f), (t.localScale.x, group.alpha), new Tolerance());
+            Assert.Equal((2.05f, 0.75f), (t.localScale.x, group.alpha), new Tolerance());
             Host.Frame(5);
             Assert.Equal((2.4f, 0.5f), (t.localScale.x, group.alpha), new Tolerance());
             Host.Frame(10);
-            Assert.Equal((2.0f, 1f), (t.localScale.x, group.alpha), new Tolerance());
+            Assert.Equal((1.7f, 1f), (t.localScale.x, group.alpha), new Tolerance());
 
             Host.Frame(5);
             pulse.PausePulse();
             Host.Frame(4);
-            Assert.Equal((2.2f, 0.75f), (t.localScale.x, group.alpha), new Tolerance());
+            Assert.Equal((2.05f, 0.75f), (t.localScale.x, group.alpha), new Tolerance());
             pulse.ResumePulse();
             Host.Frame(5);
             Assert.Equal((2.4f, 0.5f), (t.localScale.x, group.alpha), new Tolerance());

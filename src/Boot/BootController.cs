@@ -24,7 +24,7 @@ namespace GarveVan.Boot
         [SerializeField] private GameObject gameStateManagerPrefab;
 
         [Header("Timing")]
-        [SerializeField] private float minSplashSeconds = 35f;
+        [SerializeField] private float minSplashSeconds = 3.5f;
 
         private GameStateManager _stateManager;
 

@@ -382,11 +382,9 @@ namespace GarveVan.Core
             else
             {
                 Debug.Log($"[SectorLoader] *** CUSTOM SCENE: {template.customSceneName} ***");
-                // LoadScene in single mode replaces the current scene after this frame, including
-                // this loader unless it persists; CompleteLoading is called right away, before the
-                // new scene is active.
-                SceneManager.LoadScene(template.customSceneName);
-                CompleteLoading(template.sectorKey);
+                // The single-mode load replaces the current scene, including this loader unless it
+                // persists; CompleteLoading runs once the new scene is loaded.
+                SceneManager.LoadSceneAsync(template.customSceneName).completed += _ => CompleteLoading(template.sectorKey);
                 Debug.Log($"[SectorLoader] HINWEIS: PlayerSpawn und Environment aus der Szene selbst!");
             }
         }
@@ -501,8 +499,8 @@ namespace GarveVan.Core
             req.timeout = 10;
             yield return req.SendWebRequest();
 
-            // On failure the template path runs and completes the load, then OnLoadFailed fires as
-            // well, so listeners may receive both events for one load.
+            // On failure the template path runs and completes the load; OnLoadFailed fires only
+            // when no template is there to complete it.
             if (req.result != UnityWebRequest.Result.Success)
             {
                 Debug.LogWarning($"[SectorLoader] Backend-Fehler für '{sectorKey}': {req.error}");
@@ -510,7 +508,7 @@ namespace GarveVan.Core
 
                 // Fallback zu lokalen Templates
                 LoadFromTemplate(sectorKey);
-                OnLoadFailed?.Invoke(req.error);
+                if (sectorTemplates.Count == 0) OnLoadFailed?.Invoke(req.error);
                 yield break;
             }
 
@@ -1012,8 +1010,9 @@ namespace GarveVan.Core
             {
                 gameStateManager.TransitionTo(GameStateManager.GameState.InitializingSystems, "Sector spawning complete");
 
-                // Starte verzögert den letzten Transitions-Schritt
-                StartCoroutine(TransitionToPlayingState());
+                // Starte verzögert den letzten Transitions-Schritt (auf dem persistenten
+                // GameStateManager, da dieser Loader mit seiner Szene ersetzt werden kann)
+                gameStateManager.StartCoroutine(TransitionToPlayingState());
             }
         }
 

@@ -322,7 +322,8 @@ namespace GarveVan.Enemys
                 go.AddComponent<EnemyMovementController>();
             }
 
-            var    ai  = go.GetComponent<EnemyAI>() ?? go.AddComponent<EnemyAI>();
+            var    ai  = go.GetComponent<EnemyAI>();
+            if (ai == null) ai = go.AddComponent<EnemyAI>();
             var    cfg = ScriptableObject.CreateInstance<AIBehaviorConfig>();
             ApplyConfig(cfg, entry);
             ai.config = cfg;

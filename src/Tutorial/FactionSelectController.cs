@@ -305,13 +305,12 @@ namespace GarveVan.Tutorial
                 // thread.
                 yield return new WaitUntil(() => task.IsCompleted);
 
-                // Unlocked before the result check so that after an error the player can pick and
-                // confirm again.
-                SetBusy(false);
-
                 // Faults are checked first because Result on a faulted task would throw.
                 if (task.IsFaulted || !task.Result.Success)
                 {
+                    // Only unlocked after an error, so the player can pick and confirm again;
+                    // after success it stays locked until the scene switches.
+                    SetBusy(false);
                     string err = task.IsFaulted ? task.Exception?.GetBaseException().Message : task.Result.Error;
                     Debug.LogError("[FactionSelect] Fehler: " + err);
                     SetFeedback("Fehler beim Speichern. Nochmal versuchen.", true);

@@ -77,7 +77,8 @@ namespace GarveVan.UI
                 indicator.transform.SetParent(indicatorRoot, false);
             }
             indicator.name = $"Indicator_{target.name}";
-            var image = indicator.GetComponent<Image>() ?? indicator.AddComponent<Image>();
+            var image = indicator.GetComponent<Image>();
+            if (image == null) image = indicator.AddComponent<Image>();
             image.color = color;
             _indicators[target] = indicator;
 

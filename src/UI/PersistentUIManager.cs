@@ -172,8 +172,7 @@ namespace GarveVan.UI
 
         /// <summary>
         /// OnEnable runs before Start, so GameStateManager.Instance may still be null here if its
-        /// Awake has not run yet. In that case state-change events are never subscribed, because
-        /// this runs only once per enable.
+        /// Awake has not run yet. In that case Start subscribes the state-change events.
         /// </summary>
         private void OnEnable()
         {
@@ -183,6 +182,18 @@ namespace GarveVan.UI
             // GameStateManager-Events abonnieren (falls verfügbar)
             if (GameStateManager.Instance != null)
             {
+                GameStateManager.Instance.OnStateChanged += OnGameStateChanged;
+            }
+        }
+
+        /// <summary>
+        /// Abonniert GameStateManager-Events, falls dessen Awake erst nach OnEnable lief
+        /// </summary>
+        private void Start()
+        {
+            if (GameStateManager.Instance != null)
+            {
+                GameStateManager.Instance.OnStateChanged -= OnGameStateChanged;
                 GameStateManager.Instance.OnStateChanged += OnGameStateChanged;
             }
         }
@@ -212,6 +223,9 @@ namespace GarveVan.UI
 
             // Canvas-Kamera-Referenzen aktualisieren (neue Main Camera kann in Szene sein)
             UpdateCanvasCameras();
+
+            // EventSystem der neuen Szene deaktivieren (persistentes EventSystem bleibt aktiv)
+            EnsureEventSystem();
 
             // HUD-Sichtbarkeit je nach Szene anpassen
             switch (scene.name)
@@ -464,14 +478,16 @@ namespace GarveVan.UI
             {
                 // Unity lists objects moved by DontDestroyOnLoad under a scene named
                 // "DontDestroyOnLoad", so this name check finds an EventSystem that survives scene
-                // changes. The first match is adopted and the method returns at once, so the scene
-                // EventSystems that follow in the list are left enabled.
+                // changes. The first match is adopted and every other EventSystem is disabled.
                 if (es.gameObject.scene.name == "DontDestroyOnLoad")
                 {
                     eventSystem = es;
 
                     // Stelle sicher dass InputSystemUIInputModule vorhanden ist
                     EnsureInputSystemModule(es.gameObject);
+
+                    foreach (var other in eventSystems)
+                        if (other != es) other.enabled = false;
 
                     Debug.Log($"[PersistentUIManager] ✓ EventSystem gefunden in DontDestroyOnLoad: {es.gameObject.name}");
                     return;

@@ -107,7 +107,8 @@ namespace GarveVan.UI
             // Erst stoppen falls noch aktiv
             StopPulse();
             
-            // Scale-Animation
+            // Scale-Animation (von minScale bis maxScale)
+            _rectTransform.localScale = _originalScale * minScale;
             _scaleTween = _rectTransform
                 .DOScale(_originalScale * maxScale, pulseDuration / 2f)
                 .SetEase(easeType)

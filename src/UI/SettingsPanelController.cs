@@ -53,9 +53,9 @@ namespace GarveVan.UI
             masterVolumeSlider?.onValueChanged.AddListener(v =>
             {
                 if (masterVolumeText != null) masterVolumeText.text = $"{(int)(v * 100)}%";
-                // Master volume is applied live while dragging. Other sliders only update their
-                // labels.
-                AudioListener.volume = v;
+                // Master volume is applied live while dragging, unless mute is on. Other sliders
+                // only update their labels.
+                AudioListener.volume = muteToggle?.isOn == true ? 0f : v;
             });
 
             musicVolumeSlider?.onValueChanged.AddListener(v =>

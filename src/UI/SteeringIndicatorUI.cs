@@ -60,10 +60,9 @@ namespace GarveVan.UI
             if (mouse != null && crosshairRect != null)
             {
                 Vector2 mouseDelta = mouse.delta.ReadValue();
-                // The delta is in pixels per frame, so scaling by deltaTime makes movement depend
-                // on frame rate; at sensitivity 2 and 60 fps a 30 px delta moves the crosshair 1
-                // px.
-                _crosshairOffset = _crosshairOffset + mouseDelta * crosshairSensitivity * Time.deltaTime;
+                // The delta is already in pixels per frame, so it is not scaled by deltaTime; at
+                // sensitivity 2 a 30 px delta moves the crosshair 60 px at any frame rate.
+                _crosshairOffset = _crosshairOffset + mouseDelta * crosshairSensitivity;
                 
                 // Begrenze auf 40 % der Bildschirmgröße
                 float maxRange = Screen.width * 0.4f;

@@ -290,6 +290,7 @@ namespace UnityEngine
                 sceneOps.RemoveAt(0);
                 LoadNow(op.name, op.mode);
                 op.done_ = true;
+                op.RaiseCompleted();
             }
         }
 

@@ -54,6 +54,8 @@ namespace UnityEngine
         public virtual bool isDone => done_;
         public float progress => isDone ? 1f : progress_;
         public bool allowSceneActivation { get; set; } = true;
+        public event Action<AsyncOperation> completed;
+        internal void RaiseCompleted() => completed?.Invoke(this);
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
