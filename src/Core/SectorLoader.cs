@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -308,7 +309,7 @@ namespace GarveVan.Core
             Debug.Log($"[SectorLoader] Lade Sektor: '{sectorKey}' | Templates: {sectorTemplates.Count} | Prefabs: {_prefabLookup?.Count ?? 0}");
 
             // 1. Custom-scene templates → sofort laden
-            var template = System.Linq.Enumerable.FirstOrDefault(sectorTemplates, t => t.sectorKey == sectorKey);
+            var template = sectorTemplates.FirstOrDefault(t => t.sectorKey == sectorKey);
             if (template != null)
             {
                 Debug.Log($"[SectorLoader] Template gefunden: '{template.displayName}' | hasCustomScene={template.hasCustomScene} | hybridBackendSpawn={template.hybridBackendSpawn}");
@@ -341,7 +342,7 @@ namespace GarveVan.Core
             CleanupSpawnedObjects();
 
             // Custom-Scene-Template? → Szene laden, kein Backend nötig
-            var template = System.Linq.Enumerable.FirstOrDefault(sectorTemplates, t => t.sectorKey == sectorKey);
+            var template = sectorTemplates.FirstOrDefault(t => t.sectorKey == sectorKey);
             if (template != null && template.hasCustomScene && !string.IsNullOrEmpty(template.customSceneName))
             {
                 LoadCustomScene(template);
@@ -614,7 +615,7 @@ namespace GarveVan.Core
         void LoadFromTemplate(string sectorKey)
         {
             // Versuche Template mit passendem Sektor zu finden
-            var template = System.Linq.Enumerable.FirstOrDefault(sectorTemplates, s => s.sectorKey == sectorKey);
+            var template = sectorTemplates.FirstOrDefault(s => s.sectorKey == sectorKey);
             if (template != null)
             {
                 Debug.Log($"[SectorLoader] Lade Sektor '{sectorKey}' aus Template: {template.displayName}");
