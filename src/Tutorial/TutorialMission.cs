@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using GarveVan.Core;
 using GarveVan.UI;
@@ -117,7 +118,7 @@ namespace GarveVan.Tutorial
                 // flicker open and shut every frame.
                 if (kb != null && kb.wasPressedThisFrame)
                 {
-                    var map = GarveVan.UI.MapController.Instance;
+                    var map = MapController.Instance;
                     if (map != null)
                     {
                         if (map.IsOpen)
@@ -371,8 +372,8 @@ namespace GarveVan.Tutorial
             // The map may not exist when this phase begins, so its presence is checked on every
             // frame along with whether it is open.
             yield return new WaitUntil(() => 
-                GarveVan.UI.MapController.Instance != null && 
-                GarveVan.UI.MapController.Instance.IsOpen);
+                MapController.Instance != null && 
+                MapController.Instance.IsOpen);
 
             TutorialHUD.Instance?.CheckItem(0, true);
             yield return new WaitForSeconds(1f);
@@ -391,8 +392,8 @@ namespace GarveVan.Tutorial
             // Sector selection is not watched directly; both checklist items are ticked together
             // once the popup reports that a jump is running.
             yield return new WaitUntil(() =>
-                GarveVan.UI.FTLJumpPopup.Instance != null && 
-                GarveVan.UI.FTLJumpPopup.Instance.IsJumping);
+                FTLJumpPopup.Instance != null && 
+                FTLJumpPopup.Instance.IsJumping);
 
             TutorialHUD.Instance?.CheckItem(0, true);
             TutorialHUD.Instance?.CheckItem(1, true);
@@ -407,8 +408,8 @@ namespace GarveVan.Tutorial
             // Completion is handed to FTLJumpPopup; if the popup is destroyed or JumpCompleted
             // never becomes true, the tutorial waits here forever.
             yield return new WaitUntil(() =>
-                GarveVan.UI.FTLJumpPopup.Instance != null && 
-                GarveVan.UI.FTLJumpPopup.Instance.JumpCompleted);
+                FTLJumpPopup.Instance != null && 
+                FTLJumpPopup.Instance.JumpCompleted);
 
             TutorialHUD.Instance?.CheckItem(0, true);
             yield return new WaitForSeconds(1f);
@@ -545,7 +546,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "Steuerung lernen",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "RMB + Maus – Schiff steuern" },
                             new GameSession.QuestObjective { Text = "W – Vorwärts" },
@@ -559,7 +560,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "Kurs setzen",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Bake 1 erreichen" }
                         }
@@ -570,7 +571,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "Weiter navigieren",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Bake 2 erreichen" }
                         }
@@ -583,7 +584,7 @@ namespace GarveVan.Tutorial
                         Title = "Waffen-Test",
                         RequiredProgress = 2,
                         CurrentProgress = 2 - _dronesAlive,
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Drohne 1 zerstören" },
                             new GameSession.QuestObjective { Text = "Drohne 2 zerstören" }
@@ -597,7 +598,7 @@ namespace GarveVan.Tutorial
                         Title = "Ressourcen sichern",
                         RequiredProgress = _itemsRequired,
                         CurrentProgress = _itemsCollected,
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = $"{_itemsCollected}/{_itemsRequired} Items sammeln" }
                         }
@@ -608,7 +609,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "Fraktion wählen",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Fraktion bestätigen" }
                         }
@@ -627,7 +628,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = $"Willkommen bei {factionName}!",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Karte öffnen (M)" }
                         }
@@ -639,7 +640,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "Zur Heimatbasis",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Karte öffnen (M)" }
                         }
@@ -654,7 +655,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "Heimatsektor ansteuern",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = $"{sectorId} auswählen" }
                         }
@@ -666,7 +667,7 @@ namespace GarveVan.Tutorial
                     gameSession.CurrentQuests.Add(new GameSession.ActiveQuest
                     {
                         Title = "FTL-Sprung",
-                        Objectives = new System.Collections.Generic.List<GameSession.QuestObjective>
+                        Objectives = new List<GameSession.QuestObjective>
                         {
                             new GameSession.QuestObjective { Text = "Sprungantrieb wird geladen..." }
                         }
