@@ -117,7 +117,7 @@ namespace GarveVan.Boot
             if (ChatClient.Instance == null)
             {
                 var go = new GameObject("ChatClient");
-                go.AddComponent<GarveVan.Network.ChatClient>();
+                go.AddComponent<ChatClient>();
                 Debug.Log("[BootController] ChatClient erstellt.");
             }
 

@@ -4,7 +4,6 @@ using UnityEngine.InputSystem;
 using TMPro;
 using GarveVan.Environment;
 using GarveVan.Core;
-using GarveVan.UI;
 
 namespace GarveVan.UI
 {
