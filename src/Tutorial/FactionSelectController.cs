@@ -71,8 +71,8 @@ namespace GarveVan.Tutorial
         // ─────────────────────────────────────────────────────
         private int  _selectedFaction = 0;
         /// <summary>
-        /// Stays true from the start of DoSetFaction until the backend call finishes, and is never
-        /// cleared on the local path because the scene changes anyway.
+        /// Stays true from the start of DoSetFaction until the scene changes; only a failed backend
+        /// call clears it, so the player can choose again.
         /// </summary>
         private bool _busy            = false;
         private FactionCard _currentSelectedCard;
